@@ -54,6 +54,13 @@ namespace MaidGestatorAddon
             // The base gizmos are passed through unchanged.
             foreach (Gizmo gizmo in base.GetGizmos())
                 yield return gizmo;
+            yield return new Command_Action
+            {
+                defaultLabel = "메이드 배양",
+                defaultDesc = "메이드노이드 카탈로그를 열어 배양할 메이드와 생산자를 고르고 배양 작업을 등록합니다.",
+                icon = def.uiIcon,
+                action = OpenGestatorDialog,
+            };
         }
     }
 }
