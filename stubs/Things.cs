@@ -17,10 +17,6 @@ namespace Verse
             this.index = index;
         }
 
-        public static Rot4 North => new Rot4(0);
-        public static Rot4 East => new Rot4(1);
-        public static Rot4 South => new Rot4(2);
-        public static Rot4 West => new Rot4(3);
         public static IEnumerable<Rot4> All => Enumerable.Range(0, 4).Select(i => new Rot4(i));
 
         public override string ToString() => Names[index];
