@@ -49,6 +49,7 @@ namespace Verse
         public static Vector2? MousePosition;
         private static Vector2? pendingClick;
         private static string pendingText;
+        private static float pendingScroll;
         private static List<DrawnElement> drawn = new List<DrawnElement>();
         private static Window current;
         private static Window clickWindow;
@@ -65,6 +66,9 @@ namespace Verse
 
         /// <summary>Text that replaces the topmost window's text field content on the next frame.</summary>
         public static void Type(string text) => pendingText = text;
+
+        /// <summary>A mouse-wheel turn, taken by the scroll view under the mouse on the next frame.</summary>
+        public static void Scroll(float delta) => pendingScroll = delta;
 
         public static List<DrawnElement> DrawFrame()
         {
@@ -100,6 +104,7 @@ namespace Verse
             current = null;
             pendingClick = null;
             pendingText = null;
+            pendingScroll = 0f;
             return drawn;
         }
 
@@ -135,8 +140,13 @@ namespace Verse
             return text;
         }
 
-        internal static void BeginScroll(Rect outRect, Vector2 scrollPosition)
+        internal static void BeginScroll(Rect outRect, ref Vector2 scrollPosition, Rect viewRect)
         {
+            if (pendingScroll != 0f && MouseOver(outRect))
+            {
+                scrollPosition.y = Math.Max(0f, Math.Min(scrollPosition.y + pendingScroll, viewRect.height - outRect.height));
+                pendingScroll = 0f;
+            }
             scrolls.Push(new KeyValuePair<Vector2, Rect>(origin, clip));
             Rect screen = ToScreen(outRect);
             float x = Math.Max(screen.x, clip.x);
@@ -187,7 +197,7 @@ namespace Verse
         public static void DrawTextureFitted(Rect outerRect, Texture2D tex, float scale) => UI.Record("texture", tex.name, outerRect);
 
         public static void BeginScrollView(Rect outRect, ref Vector2 scrollPosition, Rect viewRect, bool showScrollbars = true)
-            => UI.BeginScroll(outRect, scrollPosition);
+            => UI.BeginScroll(outRect, ref scrollPosition, viewRect);
 
         public static void EndScrollView() => UI.EndScroll();
     }

@@ -205,7 +205,12 @@ public class JobTests
         Open();
         Run("click 생산 등록");
         Assert.Contains(host.LastFrame, e => e.Text == "생산 등록" && e.Dimmed);
-        Run("click 가디언", "click 생산자: 선택 필요", "click Ann", "click 생산 등록");
+        Run("click 가디언", "click 생산자: 선택 필요", "click Ann", "click 필요 연구에 도달하지 않았습니다.");
+        // The research banner pushes the button below the details' visible part; scroll to it.
+        UI.Scroll(100f);
+        Run("frame", "click 생산 등록");
+        Assert.Contains(host.LastFrame, e => e.Text == "생산자: Ann");
+        Assert.Contains(host.LastFrame, e => e.Text == "생산 등록" && e.Dimmed);
         Assert.Empty(host.Gestator.BillStack.Bills);
         Assert.Single(Find.WindowStack.Windows);
     }
