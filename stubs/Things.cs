@@ -164,8 +164,6 @@ namespace Verse
     {
         public static readonly List<string> Drawn = new List<string>();
         public string path;
-        public Vector2 drawSize;
-        public Color color;
 
         public virtual string TexPathFor(Rot4 rot) => path;
 
@@ -191,8 +189,6 @@ namespace Verse
             if (graphics.TryGetValue(key, out Graphic graphic)) return graphic;
             graphic = (Graphic)Activator.CreateInstance(graphicClass);
             graphic.path = path;
-            graphic.drawSize = drawSize;
-            graphic.color = color;
             List<string> missing = Rot4.All.Select(graphic.TexPathFor).Distinct()
                 .Where(texPath => ContentFinder<Texture2D>.Get(texPath, false) == null).ToList();
             if (missing.Count > 0) Log.Error($"{graphicClass.Name} {path} is missing textures: {string.Join(", ", missing)}");
