@@ -98,15 +98,11 @@ public sealed class Host
                     break;
                 }
                 UI.Click(new Vector2(target.Rect.x + target.Rect.width / 2f, target.Rect.y + target.Rect.height / 2f));
-                UI.DrawFrame();
-                Time.frameCount++;
-                PrintFrame();
+                TakeInputAndPrintFrame();
                 break;
             case "type":
                 UI.Type(rest);
-                UI.DrawFrame();
-                Time.frameCount++;
-                PrintFrame();
+                TakeInputAndPrintFrame();
                 break;
             case "bills":
                 foreach (Bill bill in Gestator.BillStack.Bills)
@@ -120,6 +116,14 @@ public sealed class Host
                 Console.WriteLine("unknown command: " + line.Trim());
                 break;
         }
+    }
+
+    /// <summary>The frame that takes the pending input, then the next one, which shows its result.</summary>
+    private void TakeInputAndPrintFrame()
+    {
+        UI.DrawFrame();
+        Time.frameCount++;
+        PrintFrame();
     }
 
     private void PrintFrame()
