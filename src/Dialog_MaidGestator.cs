@@ -95,10 +95,10 @@ namespace MaidGestatorAddon
         private readonly Dictionary<RecipeDef, List<MaterialRequirement>> materialCache = new Dictionary<RecipeDef, List<MaterialRequirement>>();
         private string selectedSize = "All";
         private string searchText = string.Empty;
-        private string sourceFilter = "전체";
-        private string workFilter = "전체";
-        private string specialFilter = "전체";
-        private string uniqueFilter = "전체";
+        private string sourceFilter = AllFilter;
+        private string workFilter = AllFilter;
+        private string specialFilter = AllFilter;
+        private string uniqueFilter = AllFilter;
         /// <summary>
         /// Frame of the last cache clear; starting far in the past makes the first lookup clear and
         /// stamp the cache.
